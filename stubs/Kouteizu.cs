@@ -124,7 +124,8 @@ namespace Kouteizu.NetworkCommand
 
 		/// <summary>
 		/// A blank document: the tables that a chart is written into, with the one A_ODOC row and
-		/// the two A_OBLY1 rows that are edited in place, and two root nodes.
+		/// the two A_OBLY1 rows that are edited in place, and two root nodes. The availability dates
+		/// are typed, so a cell takes a date or DBNull.
 		/// </summary>
 		public void InitializeDocument()
 		{
@@ -135,7 +136,9 @@ namespace Kouteizu.NetworkCommand
 			barLayout.Rows.Add();
 			barLayout.Rows.Add();
 			AddTable(ResourceMasterTable, "CODE", "NAME", "AGG_FORCE");
-			AddTable("a_av", "S_CODE", "S_DFRA", "S_DTOA", "S_QTYA");
+			DataTable availability = AddTable("a_av", "S_CODE", "S_DFRA", "S_DTOA", "S_QTYA");
+			availability.Columns["S_DFRA"].DataType = typeof(DateTime);
+			availability.Columns["S_DTOA"].DataType = typeof(DateTime);
 			AddTable("a_wpndef", "wnum", "wdes");
 			AddTable("a_wpn", "WNUM", "dateFrom", "dateUntil", "timeFrom", "timeUntil", "szDayOfWeek");
 			Document.RootNodes = new List<KzTreeNode> { new KzTreeNode(), new KzTreeNode() };

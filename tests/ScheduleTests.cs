@@ -130,7 +130,7 @@ namespace ZalriTra.Kamui.Kouteizu.Tests
 		[Fact]
 		public void CreateKZDWritesBarsLinksMastersCalendarsAndAvailability()
 		{
-			DataLoader loader = Load(Rows);
+			DataLoader loader = Load(Rows.Append(new object[] { "insert into Availabirity (res_code, qtya) values ($0, $1)", "CR", 4 }));
 			string[] kzd = Save((creator, path) => creator.CreateKZD(loader, path, Encoding.UTF8));
 
 			Assert.Contains("bar 1 node=2.1.1 S_CODE=A1 | S_DES=Dig | S_ES=2026-01-05 08:00:00,0001-01-01 00:00:00 | S_EF=2026-01-05 16:00:00,0001-01-01 00:00:00 | S_CSYM=7,0 | S_CCOL=0,0 | S_DU=480 | S_NOTE=,,,,", kzd);
@@ -142,6 +142,7 @@ namespace ZalriTra.Kamui.Kouteizu.Tests
 			Assert.Contains("a_wpndef wnum=1 | wdes=Weekdays", kzd);
 			Assert.Contains("a_wpn WNUM=1 | dateFrom=2026/01/01 | dateUntil=2026/12/31 | timeFrom=08:00 | timeUntil=17:00 | szDayOfWeek=1111100", kzd);
 			Assert.Contains("a_av S_CODE=CR | S_DFRA=2026-01-05 08:00:00 | S_DTOA=2026-02-04 08:00:00 | S_QTYA=1", kzd);
+			Assert.Contains("a_av S_CODE=CR | S_DFRA= | S_DTOA= | S_QTYA=4", kzd);
 		}
 
 		[Fact]

@@ -436,13 +436,14 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 			//  [res_code],[Dfra],[Dtoa],[wpn],[qtya]
 			var Tav = Command.Document.KZDataSet.Tables["a_av"];
 
-			// Availability rows are copied as read. The wpn column is loaded but not written.
+			// Availability rows are copied as read, a missing date as DBNull. The wpn column is loaded
+			// but not written.
 			foreach (var scb in loader.Availabirity)
 			{
 				var row = Tav.NewRow();
 				row["S_CODE"] = new DataType.UPString( scb.ResCode);
-				row["S_DFRA"] =scb.Dfra;
-				row["S_DTOA"] = scb.Dtoa;
+				row["S_DFRA"] =(object)scb.Dfra ?? DBNull.Value;
+				row["S_DTOA"] = (object)scb.Dtoa ?? DBNull.Value;
 				row["S_QTYA"] = scb.Qtya;
 				Tav.Rows.Add(row);
 			}

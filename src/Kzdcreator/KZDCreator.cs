@@ -239,7 +239,7 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 			actBar.S_ES[0] = sa.ScheduledStart.Value;
 			actBar.S_EF[0] = sa.ScheduledFinish.Value;
 			actBar.S_CSYM[0] = SCHEDULED_ACTIVITY_CENTER_SIMBOL;
-			actBar.S_CCOL[0] = 7;
+			actBar.S_CCOL[0] = SCHEDULED_ACTIVITY_CENTER_COLOR;
 			actBar.S_DU = (int)sa.ScheduledDuration.TotalMinutes;
 			actBar.S_NOTE[0] = GetStatusString(sa.Status);
 			return actBar;
@@ -355,7 +355,7 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 			KzTreeNode analyzedNode = this.Command.InsertNode(this.Document.RootNodes[1], -1, true);
 			analyzedNode.S_CODE = new DataType.UPString("asdf");
 			analyzedNode.S_DES = "";
-			analyzedNode.S_STATUS = global::Kouteizu.Network.NODESTATUS.COMPLETE;
+			analyzedNode.S_STATUS = NODESTATUS.COMPLETE;
 
 			KzTreeNode activityNode = this.Command.InsertNode(analyzedNode, -1, false);
 

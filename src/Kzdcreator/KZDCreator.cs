@@ -47,11 +47,11 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 			Dictionary<Activity, ActivityBar> activityDic = new Dictionary<Activity, ActivityBar>();
 			foreach (AnalyzedActivity analyzedActivity in scheduler.AnalyzedActivities)
 			{
-				ActivityBar activity = this.CreateActivity(analyzedActivity);
-				activityDic[analyzedActivity.BaseActivity] = activity;
+				ActivityBar actBar = this.CreateActivity(analyzedActivity);
+				activityDic[analyzedActivity.BaseActivity] = actBar;
 				//親に追加
-				Command.MoveBar(activity, analyzedNode);
-				this.CreateRequirement(analyzedActivity.BaseActivity, activity);
+				Command.MoveBar(actBar, analyzedNode);
+				this.CreateRequirement(analyzedActivity.BaseActivity, actBar);
 			}
 			foreach (AnalyzedConstraint analyzedCnst in scheduler.AnalyzedConstraints)
 			{
@@ -81,13 +81,13 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 					//非分析済かつ未解決でなければ、バーを作成
 
 					//活動      
-					ActivityBar activity = this.CreateActivity(scheduleActivity);
-					activityDic[scheduleActivity.BaseActivity.BaseActivity] = activity;
+					ActivityBar actBar = this.CreateActivity(scheduleActivity);
+					activityDic[scheduleActivity.BaseActivity.BaseActivity] = actBar;
 					//テーブルに追加
-					Command.MoveBar(activity, scheduledNode);
+					Command.MoveBar(actBar, scheduledNode);
 
 					//要求資源
-					this.CreateRequirement(scheduleActivity.BaseActivity.BaseActivity, activity);
+					this.CreateRequirement(scheduleActivity.BaseActivity.BaseActivity, actBar);
 				}
 				else
 				{
@@ -406,29 +406,29 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 
 			#region schedule part 
 			var tWpnDef = Command.Document.KZDataSet.Tables["a_wpndef"];
-			foreach (var scb in loader.WpnDef)
+			foreach (var wpnDef in loader.WpnDef)
 			{
 				var row = tWpnDef.NewRow();
 
-				row["wnum"] = scb.wnum;
+				row["wnum"] = wpnDef.wnum;
 
 				//カレンダ名
-				row["wdes"] = new DataType.UPString(scb.name);
+				row["wdes"] = new DataType.UPString(wpnDef.name);
 
 				tWpnDef.Rows.Add(row);
 			}
 
 			//カレンダ一覧
 			var Twpn = Command.Document.KZDataSet.Tables["a_wpn"];
-			foreach (var scb in loader.Wpn)
+			foreach (var wpn in loader.Wpn)
 			{
 				var row = Twpn.NewRow();
-				row["WNUM"] = scb.Wnum;
-				row["dateFrom"] = scb.Dfr;
-				row["dateUntil"] = scb.Dto;
-				row["timeFrom"] = scb.Tfr;
-				row["timeUntil"] = scb.Tto;
-				row["szDayOfWeek"] = scb.Dow;
+				row["WNUM"] = wpn.Wnum;
+				row["dateFrom"] = wpn.Dfr;
+				row["dateUntil"] = wpn.Dto;
+				row["timeFrom"] = wpn.Tfr;
+				row["timeUntil"] = wpn.Tto;
+				row["szDayOfWeek"] = wpn.Dow;
 				Twpn.Rows.Add(row);
 			}
 
@@ -438,13 +438,13 @@ namespace ZalriTra.Kamui.Kouteizu.Kzdcreator
 
 			// Availability rows are copied as read, a missing date as DBNull. The wpn column is loaded
 			// but not written.
-			foreach (var scb in loader.Availabirity)
+			foreach (var availability in loader.Availabirity)
 			{
 				var row = Tav.NewRow();
-				row["S_CODE"] = new DataType.UPString( scb.ResCode);
-				row["S_DFRA"] =(object)scb.Dfra ?? DBNull.Value;
-				row["S_DTOA"] = (object)scb.Dtoa ?? DBNull.Value;
-				row["S_QTYA"] = scb.Qtya;
+				row["S_CODE"] = new DataType.UPString( availability.ResCode);
+				row["S_DFRA"] =(object)availability.Dfra ?? DBNull.Value;
+				row["S_DTOA"] = (object)availability.Dtoa ?? DBNull.Value;
+				row["S_QTYA"] = availability.Qtya;
 				Tav.Rows.Add(row);
 			}
 			#endregion

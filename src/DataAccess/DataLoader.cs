@@ -42,8 +42,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		{
 			using (OleDbCommand command = new OleDbCommand(sql, conn))
 			{
-				OleDbDataReader reader = command.ExecuteReader();
-				return reader;
+				return command.ExecuteReader();
 			}
 		}
 
@@ -75,7 +74,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		/// </summary>
 		public static Decimal ConvertToDecimal(object source)
 		{
-			return source is DBNull ? (decimal)0 : Convert.ToDecimal(source);
+			return source is DBNull ? 0 : Convert.ToDecimal(source);
 		}
 
 		/// <summary>
@@ -84,7 +83,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		/// </summary>
 		public static DateTime? ConvertToDateTime(object source)
 		{
-			return source is DBNull ? null : (DateTime?)Convert.ToDateTime(source);
+			return source is DBNull ? null : Convert.ToDateTime(source);
 		}
 
 		public static int ConvertToInt(object source)
@@ -98,7 +97,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		/// </summary>
 		public static TimeSpan? ConvertToTimeSpan(object source)
 		{
-			return source is DBNull ? null : (TimeSpan?)(new TimeSpan(0, Convert.ToInt32(source), 0));
+			return source is DBNull ? null : new TimeSpan(0, Convert.ToInt32(source), 0);
 		}
 
 		/// <summary>

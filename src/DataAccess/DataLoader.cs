@@ -182,7 +182,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDActivity> Load(OleDbConnection conn)
 		{
 			List<KZDActivity> activity = new List<KZDActivity>();
-			String sql = "select * from activity";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
@@ -218,7 +218,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDAvailabirity> Load(OleDbConnection conn)
 		{
 			List<KZDAvailabirity> Availabirity = new List<KZDAvailabirity>();
-			String sql = "select * from Availabirity";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
@@ -253,7 +253,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDConstraint> Load(OleDbConnection conn)
 		{
 			List<KZDConstraint> Constraint = new List<KZDConstraint>();
-			String sql = "select * from Const";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
@@ -312,7 +312,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDRequirement> Load(OleDbConnection conn)
 		{
 			List<KZDRequirement> Requirement = new List<KZDRequirement>();
-			String sql = "select * from Requirement";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
@@ -345,7 +345,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDResource> Load(OleDbConnection conn)
 		{
 			List<KZDResource> Resource = new List<KZDResource>();
-			String sql = "select * from resource";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
@@ -386,7 +386,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDWpn> Load(OleDbConnection conn)
 		{
 			List<KZDWpn> Wpn = new List<KZDWpn>();
-			String sql = "select * from calendar";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
@@ -415,7 +415,7 @@ namespace ZalriTra.Kamui.Kouteizu.DataAccess
 		public static List<KZDWpnDef> Load(OleDbConnection conn)
 		{
 			List<KZDWpnDef> WpnDef = new List<KZDWpnDef>();
-			String sql = "select * from calendar_header";
+			String sql = "select * from " + TableName;
 			using (IDataReader reader = DataLoader.QueryCommand(sql, conn))
 			{
 				while (reader.Read())
